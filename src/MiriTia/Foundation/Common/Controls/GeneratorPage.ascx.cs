@@ -2,7 +2,6 @@ using MiriTia.Common.Controls;
 using ServiceStack;
 using MiriTia.Common.Helpers;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Client;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,12 +10,8 @@ using System.Text.RegularExpressions;
 using System.Web.UI.WebControls;
 using MiriTia.Foundation.Common.Infrastructure;
 using System.Web.UI;
-using MiriTia.Common.Contracts;
-using MiriTia.Common.Contracts.Model;
-using MiriTia.Common.Client;
 using MiriTia.Common.Infrastructure;
 using MiriTia.Common.Helpers.Extensions;
-using MiriTia.Common.OfflineDefinition;
 
 
 namespace MiriTia.Foundation.Common.Controls

@@ -5,7 +5,6 @@ using System.Text;
 using System.Web.UI;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebControls;
 using LogicNP.CryptoLicensing;
 using MiriTia.Common.Helpers;
