@@ -108,7 +108,7 @@ namespace MiriTia.Foundation.Common.Controls
                 }
 
                 SetUseOfSettingsValue();
-                Response.Redirect(SPContext.Current.Web.ServerRelativeUrl);
+                Response.Redirect(SPContext.Current.Web.ServerRelativeUrl, false);
             }
             catch (Exception ex)
             {
