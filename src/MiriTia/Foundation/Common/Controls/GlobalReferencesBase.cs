@@ -31,6 +31,42 @@ namespace MiriTia.Foundation.Common.Controls
             base.OnInit(e);
         }
 
+        /// <summary>
+        /// Builds the page's script definitions once every control of the page has loaded, before
+        /// the admin pages' own PreRender reads Constants.BrandingSavedKey.
+        /// </summary>
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            CheckBrandingExport();
+
+            var licenseInfo = GetCurrentLicenseInfo();
+            var readOnlySettings = new BrandingSettings().AsReadOnly;
+            bool currentUserIsAuthor;
+            bool inheritAndImSubsite;
+            var brandingConfig = HandleSavingBranding(readOnlySettings, licenseInfo.EditingEnabled, out currentUserIsAuthor, out inheritAndImSubsite);
+            if (currentUserIsAuthor)
+            {
+                HandleCurrentUserCustomization(SPContext.Current.Web.ID.ToString());
+            }
+
+            var integrations = readOnlySettings.IntegrationsSettings ?? new JsonObject();
+            var serviceNames = new List<string>();
+            foreach (var key in integrations.Keys.Where(k => k.EndsWith("_OdataService")).ToList())
+            {
+                var name = key.Substring(0, key.Length - "_OdataService".Length);
+                HandleServiceRibbonConnections(integrations, name, RegisterStartupScript);
+                serviceNames.Add(name);
+            }
+
+            // The blocks carry their own script tags.
+            Action<string, string> registerBlock = (key, script) => Page.ClientScript.RegisterClientScriptBlock(GetType(), key, script);
+            var spVersion = SPFarm.Local.BuildVersion.Major == 14 ? SPVersion.SP2010 : SPVersion.SP2013;
+            RegisterBrandingScript(spVersion, IsEdit() ? "true" : "false", registerBlock, licenseInfo, readOnlySettings,
+                string.Join(",", serviceNames), brandingConfig, integrations, readOnlySettings.CachingSettings ?? new JsonObject());
+            SetScriptValues(Context.Items[Constants.AssetsRequiredKey] as bool? == true, registerBlock);
+        }
+
         private void RegisterBrandingScript(SPVersion spVersion, string edit, Action<string, string> registerScript, GlobalReferencesBase.LicenseInfo currentLicenseInfo, ReadOnlyBrandingSettings brandingSettings, string ribbonConnectionsString, JsonObject svuconfig, JsonObject connections, JsonObject readOnlyConfig)
         {
             var metadataService = new MiriTiaMetadataService();
