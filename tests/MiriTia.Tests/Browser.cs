@@ -25,6 +25,22 @@ namespace MiriTia.Tests
         /// <summary>Posts the page's form; a field is named by the end of its name, after the last '$'.</summary>
         public WebPage Post(WebPage page, params (string name, string value)[] changes)
         {
+            return Send(page, new FormUrlEncodedContent(Fields(page, changes)));
+        }
+
+        /// <summary>Posts the page's form as multipart, with a file in the named file field unless it is null.</summary>
+        public WebPage Upload(WebPage page, string fileField, string fileContent, params (string name, string value)[] changes)
+        {
+            var content = new MultipartFormDataContent();
+            foreach (var field in Fields(page, changes))
+                content.Add(new StringContent(field.Value), field.Key);
+            if (fileContent != null)
+                content.Add(new StringContent(fileContent), page.FieldName(fileField), "settings.json");
+            return Send(page, content);
+        }
+
+        private static Dictionary<string, string> Fields(WebPage page, (string name, string value)[] changes)
+        {
             var fields = page.FormFields();
             foreach (var (name, value) in changes)
             {
@@ -34,7 +50,12 @@ namespace MiriTia.Tests
                 else
                     fields[key] = value;
             }
-            return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(page.Url, page.FormAction)) { Content = new FormUrlEncodedContent(fields) });
+            return fields;
+        }
+
+        private WebPage Send(WebPage page, HttpContent content)
+        {
+            return Send(new HttpRequestMessage(HttpMethod.Post, new Uri(page.Url, page.FormAction)) { Content = content });
         }
 
         public WebPage Send(HttpRequestMessage request)

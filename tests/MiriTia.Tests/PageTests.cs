@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text.RegularExpressions;
+using MiriTia.Foundation.Common.Helpers;
 using Xunit;
 
 namespace MiriTia.Tests
@@ -17,7 +19,7 @@ namespace MiriTia.Tests
         }
 
         /// <summary>The listed row of a definition: group 1 is its item ID.</summary>
-        private static Match Row(WebPage page, string name)
+        internal static Match Row(WebPage page, string name)
         {
             return Regex.Matches(page.Html, "<tr id=\"[^\"]*_spTableRow(?:_\\d+)?\" spId=\"(\\d+)\">[\\s\\S]*?</tr>").Cast<Match>()
                 .FirstOrDefault(m => Regex.IsMatch(m.Value, "_lblName(?:_\\d+)?\">" + name + "<"));
@@ -78,6 +80,39 @@ namespace MiriTia.Tests
             Assert.Equal("Please fill in all required fields.", Save(page, "gen no code", "").Text("lblErrorNotification"));
             Assert.Equal("MiriTia's name is invalid.", Save(page, "gen#bad", "code").Text("lblErrorNotification"));
             Assert.Equal("MiriTia with the same name exist.", Save(page, "Gen Taken", "other").Text("lblErrorNotification"));
+        }
+    }
+
+    public class GeneratorImportExportTests
+    {
+        private readonly Browser browser = new Browser();
+
+        [Fact]
+        public void Export_ThenImport_AddsNewAndReplacesExistingCodes()
+        {
+            var page = browser.Post(browser.Get("/Generator.aspx"), ("txtBoxMiriTiaName", "gen export me"), ("txtBoxMiriTiaCode", "old code"), ("btnSubmit", "Save"));
+
+            var exported = browser.Post(page, ("btnExport", "Export")).Html;
+            Assert.Equal("old code", JsonUtil.FromStr<Dictionary<string, string>>(exported)["gen export me"]);
+
+            var file = exported.Replace("old code", "new code").Replace("{", "{\"gen imported\":\"imported code\",");
+            var imported = browser.Upload(page, "fileSettings", file, ("btnImport", "Import"));
+            Assert.Contains("MiriTias imported.", imported.Html);
+            Assert.Contains(">new code<", GeneratorPageTests.Row(imported, "gen export me").Value);
+            Assert.Contains(">imported code<", GeneratorPageTests.Row(imported, "gen imported").Value);
+        }
+
+        [Fact]
+        public void Import_ReportsAnInvalidName_AndAMissingFile()
+        {
+            var page = browser.Get("/Generator.aspx");
+
+            var imported = browser.Upload(page, "fileSettings", "{\"gen#bad\":\"x\",\"gen valid import\":\"y\"}", ("btnImport", "Import"));
+            Assert.Equal("Error importing some of the MiriTias. Make sure you have correct MiriTia name and definition.", imported.Text("lblImportErrorNotification"));
+            Assert.NotNull(GeneratorPageTests.Row(imported, "gen valid import"));
+
+            Assert.Equal("Please choose a settings file to import.",
+                browser.Upload(page, "fileSettings", null, ("btnImport", "Import")).Text("lblImportErrorNotification"));
         }
     }
 

@@ -4,11 +4,13 @@ using MiriTia.Common.Helpers;
 using Microsoft.SharePoint;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web.UI.WebControls;
 using MiriTia.Foundation.Common.Infrastructure;
+using MiriTia.Foundation.Common.Helpers;
 using System.Web.UI;
 using MiriTia.Common.Infrastructure;
 using MiriTia.Common.Helpers.Extensions;
@@ -247,6 +249,42 @@ namespace MiriTia.Foundation.Common.Controls
             miriTiaIdValue = 0;
             LoadMiriTiaList();
             SetPageAndFormType();
+        }
+
+        /// <summary>
+        /// Import the uploaded settings file: a JSON object of MiriTia name to definition.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void btnImport_Click(object sender, EventArgs e)
+        {
+            if (!fileSettings.HasFile)
+            {
+                ShowImportErrorMessage("Please choose a settings file to import.");
+                return;
+            }
+
+            using (var reader = new StreamReader(fileSettings.FileContent))
+            {
+                ImportMiriTias(JsonUtil.FromStr<Dictionary<string, string>>(reader.ReadToEnd()));
+            }
+            LoadMiriTiaList();
+        }
+
+        /// <summary>
+        /// Export every MiriTia definition as a settings file that imports as it is.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void btnExport_Click(object sender, EventArgs e)
+        {
+            var miriTias = spListDefinition.Items.Cast<SPListItem>().ToDictionary(p => p.Title, p => p[Constants.Fields.MiriTiaCode] as string);
+
+            Response.Clear();
+            Response.ContentType = "application/json";
+            Response.AddHeader("Content-Disposition", "attachment; filename=MiriTiaSettings.json");
+            Response.Write(JsonUtil.ToStr(miriTias));
+            Response.End();
         }
 
         /// <summary>
@@ -589,6 +627,8 @@ namespace MiriTia.Foundation.Common.Controls
             rptMiriTias.ItemDataBound += rptMiriTias_ItemDataBound;
             rptMiriTias.ItemCommand += rptMiriTias_ItemCommand;
             btnSubmit.Click += btnSubmit_Click;
+            btnImport.Click += btnImport_Click;
+            btnExport.Click += btnExport_Click;
         }
         #endregion
 
