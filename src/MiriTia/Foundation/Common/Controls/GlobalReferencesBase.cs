@@ -52,7 +52,7 @@ namespace MiriTia.Foundation.Common.Controls
 
             var integrations = readOnlySettings.IntegrationsSettings ?? new JsonObject();
             var serviceNames = new List<string>();
-            foreach (var key in integrations.Keys.Where(k => k.EndsWith("_OdataService")).ToList())
+            foreach (var key in integrations.Keys.Where(k => k.EndsWith("_OdataService")))
             {
                 var name = key.Substring(0, key.Length - "_OdataService".Length);
                 HandleServiceRibbonConnections(integrations, name, RegisterStartupScript);
