@@ -140,7 +140,7 @@ namespace MiriTia.Foundation.Common.Controls
             // These values sit inside single-quoted JavaScript literals passed to JSON.parse.
             // Anything inserted here must already be escaped for a JS string (ToJsStr).
             // ribbonServicesJson and cdnReferences come from methods that return ToJsStr output.
-            // ribbonConnectionsString is inserted exactly as the caller passes it.
+            // ribbonConnectionsString joins stored service names, so it is escaped here.
             cdnDefinitions = cdnDefinitions + @"
 			  var ribbonServicesJson = JSON.parse('" + ribbonServicesJson + @"');
 			  var cdnReferences = JSON.parse('" + cdnReferences + @"');
@@ -152,7 +152,7 @@ namespace MiriTia.Foundation.Common.Controls
 			  var editingDisabledDescription = '" + JsonUtil.ToJsStr(currentLicenseInfo.EditingDisabledDescription, true) + @"';" +
                (currentLicenseInfo.ExpirationDate.HasValue ? @"var expirationDate = '" + JsonUtil.ToJsStr(currentLicenseInfo.ExpirationDate.Value, true) + "';" : "") +
                @"var ribbonSvuConfig = JSON.parse('" + JsonUtil.ToJsStr(svuconfig, true) + @"');
-			  var ribbonConnectionsString = '" + ribbonConnectionsString + @"';
+			  var ribbonConnectionsString = '" + HttpUtility.JavaScriptStringEncode(ribbonConnectionsString) + @"';
 			  var licenseInfo = JSON.parse('" + licInfoJson + @"');
               var encodedFarmId = '" + encodedFarmId + @"';
 			</script>" + "\n";
@@ -242,8 +242,10 @@ namespace MiriTia.Foundation.Common.Controls
             if (!String.IsNullOrEmpty(serviceUrl))
             {
                 // The key includes the name, so each service registers once per page. The base URL
-                // and the name are inserted without escaping.
-                registerScript("RibbonService" + name, @"var " + name + @"Service = '" + name + @"_OdataService';hasServices = true; var requestFunction = function (data, options) {var daatObject = options || {}; data = $.extend(daatObject, data); return RestUtil.GetListItems('" + serviceUrl + @"' + options.request.Url, data); }; ODataRestAdapter.RequestFunctions[" + name + @"Service] = requestFunction;");
+                // and the name are stored values, so they go into the script only as escaped string
+                // literals; the <name>Service global is set through window for the same reason.
+                var jsName = HttpUtility.JavaScriptStringEncode(name);
+                registerScript("RibbonService" + name, @"window['" + jsName + @"Service'] = '" + jsName + @"_OdataService';hasServices = true; var requestFunction = function (data, options) {var daatObject = options || {}; data = $.extend(daatObject, data); return RestUtil.GetListItems('" + HttpUtility.JavaScriptStringEncode(serviceUrl) + @"' + options.request.Url, data); }; ODataRestAdapter.RequestFunctions[window['" + jsName + @"Service']] = requestFunction;");
             }
         }
 
