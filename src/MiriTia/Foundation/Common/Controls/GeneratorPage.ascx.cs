@@ -535,15 +535,16 @@ namespace MiriTia.Foundation.Common.Controls
                     isSomeStudioMiriTiasNotImported = true;
                     continue;
                 }
-                // Import matches existing items by raw key, ignoring case, but only new items get
-                // a title. That title is the raw key, not the normalised name checked above.
-                var item = currTitles.FirstOrDefault(p => p.Title.ToLower() == miritia.Key.ToLower());
+                // Import matches existing items, and titles new ones, by the normalised name checked
+                // above, as a save does; a new item joins the titles matched by the later entries.
+                var item = currTitles.FirstOrDefault(p => p.Title.ToLower() == miriTiaName);
 
                 //No title in spItems, so we add a new MiriTia        
                 if (item == null)
                 {
                     item = spListDefinition.AddItem();
-                    item[SPBuiltInFieldId.Title] = miritia.Key;
+                    item[SPBuiltInFieldId.Title] = miriTiaName;
+                    currTitles.Add(item);
                 }
 
                 // Only the code field is written on import; the type and ribbon action are left as
