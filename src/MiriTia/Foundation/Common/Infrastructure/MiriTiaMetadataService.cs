@@ -248,10 +248,10 @@ namespace MiriTia.Foundation.Common.Infrastructure
             foreach (Match m in matches)
             {
                 // Groups.Count is always above 1 for this pattern, so every match is processed;
-                // group 2 is the inner text, which is used as the field key.
+                // group 1 is the name attribute, which is used as the field key.
                 if (m.Groups.Count > 1)
                 {
-                    var key = m.Groups[2].Value;
+                    var key = m.Groups[1].Value;
                     var keyl = key.Trim().ToLower();
                     // Keys are compared after trimming and lowercasing, so "Lang" and " lang"
                     // produce one field.
@@ -360,17 +360,22 @@ namespace MiriTia.Foundation.Common.Infrastructure
                         if (list == null || fullList == null)
                         {
                             // Returns an empty catalogue without caching it, so the next read
-                            // tries again.
+                            // tries again; the web and list are reset as below.
+                            _sharePointWeb = null;
+                            _cachedList = null;
                             return;
                         }
 
                         //Otherwise default if not exist
                         bool hasType = fullList.Fields.ContainsField(Constants.Fields.MiriTiaType);
 
-                        //Map title to code and type
+                        //Map title to code and type; an item with no title is skipped, and the
+                        //first of several items with one title is taken
                         var scustomsource = fullList
                             .Items
                             .Cast<SPListItem>()
+                            .Where(c => c[SPBuiltInFieldId.Title] is string)
+                            .GroupBy(c => c[SPBuiltInFieldId.Title] as string, (title, items) => items.First())
                             .ToDictionary(c => c[SPBuiltInFieldId.Title] as string, c => new { code = c[Constants.Fields.MiriTiaCode] as string, type = hasType ? c[Constants.Fields.MiriTiaType] as string : null });
 
                         foreach (SPListItem i in list.Items)
@@ -411,9 +416,10 @@ namespace MiriTia.Foundation.Common.Infrastructure
 
                         //Switch back
                         _metaData = allMiriTiaMetaData;
-                        // Resets the web so later calls fall back to the context root web instead
-                        // of the disposed elevated one.
+                        // Resets the web and the list so later calls fall back to the context root
+                        // web instead of the disposed elevated one.
                         _sharePointWeb = null;
+                        _cachedList = null;
                     }
                 }
             });
