@@ -21,7 +21,7 @@ namespace MiriTia.Tests
         }
 
         [Fact]
-        public void AddCustomAction_ReplacesSameNamedButton_AndCountsTheTemplateAlias()
+        public void AddCustomAction_ReplacesSameNamedButton_InTheActionsGroupsLargeAlias()
         {
             var service = new UserCustomActionsService();
             service.AddCustomAction("alias one");
@@ -30,7 +30,7 @@ namespace MiriTia.Tests
             var action = Assert.Single(Actions("alias one"));
             Assert.Equal("CommandUI.Ribbon.ListView", action.Location);
             Assert.Contains("Id=\"MiriTia_alias one_ID\"", action.CommandUIExtension);
-            Assert.Contains("TemplateAlias=\"o" + (20 + Web.UserCustomActions.Count) + "\"", action.CommandUIExtension);
+            Assert.Contains("TemplateAlias=\"o1\"", action.CommandUIExtension);
         }
 
         [Fact]

@@ -73,7 +73,6 @@ namespace MiriTia.Foundation.Common.Infrastructure
         /// <param name="name"></param>
         public void AddCustomAction(string name)
         {
-            int idx = 20;
             SPWeb currentWeb = SPContext.Current.Web;
 
             // Removing first keeps a single action per name, so repeated calls replace the action
@@ -81,16 +80,14 @@ namespace MiriTia.Foundation.Common.Infrastructure
             RemoveAction(name);
 
             SPUserCustomAction sucache = currentWeb.UserCustomActions.Add();
-            // Counted after Add, so the new action is included; with three existing actions idx is
-            // 20 + 4 = 24, giving TemplateAlias "o24".
-            idx = idx + currentWeb.UserCustomActions.Count;
 
             sucache.Title = GetPropertyKeyName(name);
             sucache.Location = "CommandUI.Ribbon.ListView";
             sucache.Sequence = 85;
             // {0} names the button id, command and label, so names must be valid inside XML
-            // attributes and command ids; {1} is the template alias derived above.
-            sucache.CommandUIExtension = string.Format("<CommandUIExtension><CommandUIDefinitions><CommandUIDefinition Location=\"Ribbon.Library.Actions.Controls._children\"><Button Id=\"MiriTia_{0}_ID\" Alt=\"MiriTia Action\" Sequence=\"19\" Command=\"spCommandSource_{0}\" LabelText=\"MiriTia {0}\" TemplateAlias=\"o{1}\" Image32by32=\"/_layouts/Images/MiriTia/MiriTiaIcon32.png\" Image16by16=\"/_layouts/Images/MiriTia/MiriTiaIcon16.png\"/></CommandUIDefinition></CommandUIDefinitions><CommandUIHandlers><CommandUIHandler Command=\"spCommandSource_{0}\" CommandAction=\"javascript:spLoadSourceView();\"/></CommandUIHandlers></CommandUIExtension>", name, idx);
+            // attributes and command ids; "o1" is the large-button alias of the Actions group's
+            // layout template.
+            sucache.CommandUIExtension = string.Format("<CommandUIExtension><CommandUIDefinitions><CommandUIDefinition Location=\"Ribbon.Library.Actions.Controls._children\"><Button Id=\"MiriTia_{0}_ID\" Alt=\"MiriTia Action\" Sequence=\"19\" Command=\"spCommandSource_{0}\" LabelText=\"MiriTia {0}\" TemplateAlias=\"o1\" Image32by32=\"/_layouts/Images/MiriTia/MiriTiaIcon32.png\" Image16by16=\"/_layouts/Images/MiriTia/MiriTiaIcon16.png\"/></CommandUIDefinition></CommandUIDefinitions><CommandUIHandlers><CommandUIHandler Command=\"spCommandSource_{0}\" CommandAction=\"javascript:spLoadSourceView();\"/></CommandUIHandlers></CommandUIExtension>", name);
 
             sucache.Update();
 
