@@ -19,6 +19,11 @@ namespace MiriTia.Common.Helpers
         [ThreadStatic]
         public static bool GlobalInstallRunning = false;
 
+        /// <summary>
+        /// One client for every event post, so no post leaves a client and its sockets behind.
+        /// </summary>
+        private static readonly HttpClient httpClient = new HttpClient();
+
         public static void WriteAMessage(string source, string message)
         {
             try
@@ -103,7 +108,6 @@ namespace MiriTia.Common.Helpers
                     // The post is not awaited and its result is never checked, so delivery
                     // failures raise no error here. Only exceptions thrown while building the
                     // request reach the catch.
-                    var httpClient = new HttpClient();
                     var httpContent = new StringContent(StringTable.ReadString(3203) + HttpUtility.UrlEncode(JsonUtil.ToStr(kpiInfo, true)), Encoding.UTF8, StringTable.ReadString(3214));
                     var result = httpClient.PostAsync(consumerUrl, httpContent);
                 }
