@@ -278,7 +278,10 @@ namespace MiriTia.Foundation.Common.Controls
         /// <param name="e"></param>
         private void btnExport_Click(object sender, EventArgs e)
         {
-            var miriTias = spListDefinition.Items.Cast<SPListItem>().ToDictionary(p => p.Title, p => p[Constants.Fields.MiriTiaCode] as string);
+            // As in the metadata, an item with no title is skipped and the first of several items
+            // with one title is taken.
+            var miriTias = spListDefinition.Items.Cast<SPListItem>().Where(p => p.Title != null).GroupBy(p => p.Title, (title, items) => items.First())
+                .ToDictionary(p => p.Title, p => p[Constants.Fields.MiriTiaCode] as string);
 
             Response.Clear();
             Response.ContentType = "application/json";
@@ -537,7 +540,7 @@ namespace MiriTia.Foundation.Common.Controls
                 }
                 // Import matches existing items, and titles new ones, by the normalised name checked
                 // above, as a save does; a new item joins the titles matched by the later entries.
-                var item = currTitles.FirstOrDefault(p => p.Title.ToLower() == miriTiaName);
+                var item = currTitles.FirstOrDefault(p => p.Title?.ToLower() == miriTiaName);
 
                 //No title in spItems, so we add a new MiriTia        
                 if (item == null)
