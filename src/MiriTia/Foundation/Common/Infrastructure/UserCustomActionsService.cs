@@ -13,7 +13,7 @@ namespace MiriTia.Foundation.Common.Infrastructure
         /// Format for the custom action title; {0} is the action name, so one web holds at most one
         /// action per name.
         /// </summary>
-        private string _fileVersionPropName = "MiriTia_VersionFile_{0}";
+        private string _actionTitleFormat = "MiriTia_VersionFile_{0}";
 
         public UserCustomActionsService()
         {
@@ -30,11 +30,11 @@ namespace MiriTia.Foundation.Common.Infrastructure
             SPWeb currentWeb = SPContext.Current.Web;
 
             bool isActionExist = false;
-            foreach (var ucache in currentWeb.UserCustomActions)
+            foreach (var action in currentWeb.UserCustomActions)
             {
                 // Titles are matched after the same formatting AddCustomAction applies, so the
                 // plain name is what callers pass.
-                if (ucache.Title == GetPropertyKeyName(name))
+                if (action.Title == GetActionTitle(name))
                 {
                     isActionExist = true;
                     break;
@@ -52,13 +52,13 @@ namespace MiriTia.Foundation.Common.Infrastructure
         {
             SPWeb currentWeb = SPContext.Current.Web;
 
-            foreach (var ucache in currentWeb.UserCustomActions)
+            foreach (var action in currentWeb.UserCustomActions)
             {
                 // Only the first matching action is deleted; the loop stops after it, since
                 // deleting changes the collection being enumerated.
-                if (ucache.Title == GetPropertyKeyName(name))
+                if (action.Title == GetActionTitle(name))
                 {
-                    ucache.Delete();
+                    action.Delete();
                     currentWeb.Update();
                     // The counter is only bumped when something was actually removed.
                     UpdateRootWebVersion();
@@ -79,17 +79,17 @@ namespace MiriTia.Foundation.Common.Infrastructure
             // rather than stacking buttons.
             RemoveAction(name);
 
-            SPUserCustomAction sucache = currentWeb.UserCustomActions.Add();
+            SPUserCustomAction action = currentWeb.UserCustomActions.Add();
 
-            sucache.Title = GetPropertyKeyName(name);
-            sucache.Location = "CommandUI.Ribbon.ListView";
-            sucache.Sequence = 85;
+            action.Title = GetActionTitle(name);
+            action.Location = "CommandUI.Ribbon.ListView";
+            action.Sequence = 85;
             // {0} names the button id, command and label, so names must be valid inside XML
             // attributes and command ids; "o1" is the large-button alias of the Actions group's
             // layout template.
-            sucache.CommandUIExtension = string.Format("<CommandUIExtension><CommandUIDefinitions><CommandUIDefinition Location=\"Ribbon.Library.Actions.Controls._children\"><Button Id=\"MiriTia_{0}_ID\" Alt=\"MiriTia Action\" Sequence=\"19\" Command=\"spCommandSource_{0}\" LabelText=\"MiriTia {0}\" TemplateAlias=\"o1\" Image32by32=\"/_layouts/Images/MiriTia/MiriTiaIcon32.png\" Image16by16=\"/_layouts/Images/MiriTia/MiriTiaIcon16.png\"/></CommandUIDefinition></CommandUIDefinitions><CommandUIHandlers><CommandUIHandler Command=\"spCommandSource_{0}\" CommandAction=\"javascript:spLoadSourceView();\"/></CommandUIHandlers></CommandUIExtension>", name);
+            action.CommandUIExtension = string.Format("<CommandUIExtension><CommandUIDefinitions><CommandUIDefinition Location=\"Ribbon.Library.Actions.Controls._children\"><Button Id=\"MiriTia_{0}_ID\" Alt=\"MiriTia Action\" Sequence=\"19\" Command=\"spCommandSource_{0}\" LabelText=\"MiriTia {0}\" TemplateAlias=\"o1\" Image32by32=\"/_layouts/Images/MiriTia/MiriTiaIcon32.png\" Image16by16=\"/_layouts/Images/MiriTia/MiriTiaIcon16.png\"/></CommandUIDefinition></CommandUIDefinitions><CommandUIHandlers><CommandUIHandler Command=\"spCommandSource_{0}\" CommandAction=\"javascript:spLoadSourceView();\"/></CommandUIHandlers></CommandUIExtension>", name);
 
-            sucache.Update();
+            action.Update();
 
             currentWeb.Update();
 
@@ -98,9 +98,9 @@ namespace MiriTia.Foundation.Common.Infrastructure
             UpdateRootWebVersion();
         }
 
-        private string GetPropertyKeyName(string keyName)
+        private string GetActionTitle(string name)
         {
-            return string.Format(_fileVersionPropName, keyName);
+            return string.Format(_actionTitleFormat, name);
         }
 
         private void UpdateRootWebVersion()
