@@ -83,7 +83,7 @@ namespace MiriTia.Foundation.Common.Infrastructure
         }
 
         /// <summary>
-        /// The list is resolved once per service instance; after the first access, switching _site
+        /// The list is resolved once per service instance; after the first access, switching _web
         /// does not change which list is returned.
         /// </summary>
         private SPList _cachedList = null;
@@ -98,9 +98,9 @@ namespace MiriTia.Foundation.Common.Infrastructure
 
                 // The previous AllowUnsafeUpdates value is restored after the list is created or
                 // altered, so GET requests can write here.
-                var allowUnsafeUpdates = _site.AllowUnsafeUpdates;
-                _site.AllowUnsafeUpdates = true;
-                _cachedList = _site.Lists.TryGetList(Constants.Lists.MiriTiaMetaData);
+                var allowUnsafeUpdates = _web.AllowUnsafeUpdates;
+                _web.AllowUnsafeUpdates = true;
+                _cachedList = _web.Lists.TryGetList(Constants.Lists.MiriTiaMetaData);
                 if (_cachedList == null)
                 {
                     _cachedList = CreateMetaDataStorageList(Constants.Lists.MiriTiaMetaData);
@@ -108,12 +108,12 @@ namespace MiriTia.Foundation.Common.Infrastructure
 
                 //Add missing fields
                 AddMissingListFields(_cachedList);
-                _site.AllowUnsafeUpdates = allowUnsafeUpdates;
+                _web.AllowUnsafeUpdates = allowUnsafeUpdates;
                 return _cachedList;
             }
         }
 
-        private SPWeb _site
+        private SPWeb _web
         {
             get
             {
@@ -123,7 +123,7 @@ namespace MiriTia.Foundation.Common.Infrastructure
                 }
 
                 // Defaults to the root web, so the list is always looked up at the site collection
-                // root unless _site has been set.
+                // root unless _web has been set.
                 _sharePointWeb = SPContext.Current.Site.RootWeb;
 
                 return _sharePointWeb;
@@ -148,7 +148,7 @@ namespace MiriTia.Foundation.Common.Infrastructure
             var md = CreateMiriTiaMetaData(name, shortCodeExpression);
             UpdateOrCreateActionMetaDataStorageList(md);
             // Forces a cache reload so the new entry is visible right away.
-            var all = GetAllMiriTiaMetaData(true);
+            GetAllMiriTiaMetaData(true);
         }
 
         /// <summary>
@@ -252,19 +252,19 @@ namespace MiriTia.Foundation.Common.Infrastructure
                 if (m.Groups.Count > 1)
                 {
                     var key = m.Groups[1].Value;
-                    var keyl = key.Trim().ToLower();
+                    var lowerKey = key.Trim().ToLower();
                     // Keys are compared after trimming and lowercasing, so "Lang" and " lang"
                     // produce one field.
-                    if(!metadata.Fields.Any(c=>c.Name == keyl))
+                    if(!metadata.Fields.Any(c=>c.Name == lowerKey))
                     {
                         var field = new MiriTiaMetaField();
-                        field.Name = keyl;
+                        field.Name = lowerKey;
                         field.Label = key;
                         field.Description = key;
 
                         // A "language" key becomes a dropdown with auto value under a fixed name,
                         // so a later "language" duplicate is not detected by the name check.
-                        if (keyl == "language")
+                        if (lowerKey == "language")
                         {
                             field.Type = "Dropdown";
                             field.Name = "dropdownteype";
@@ -295,10 +295,10 @@ namespace MiriTia.Foundation.Common.Infrastructure
         /// <returns></returns>
         private SPList CreateMetaDataStorageList(string name)
         {
-            var id = _site.Lists.Add(name, string.Empty, SPListTemplateType.GenericList);
+            _web.Lists.Add(name, string.Empty, SPListTemplateType.GenericList);
             // Fetched again by title after Add, so the list name must be unique among the web's
             // list titles.
-            var list = _site.Lists[name];
+            var list = _web.Lists[name];
             list.Hidden = true;
             list.Update();
 
@@ -349,9 +349,9 @@ namespace MiriTia.Foundation.Common.Infrastructure
                     using (SPWeb elevatedWeb = site.OpenWeb(site.RootWeb.ID))
                     {
                         //Switch to allowed scope
-                        _site = elevatedWeb;
+                        _web = elevatedWeb;
 
-                        // _site was just pointed at the elevated web, so a list not yet cached is
+                        // _web was just pointed at the elevated web, so a list not yet cached is
                         // created or upgraded with elevated rights.
                         SPList list = _metaDataList;
                         var fullList = elevatedWeb.Lists.TryGetList(Constants.Lists.UserDefinedMiriTias);
@@ -371,7 +371,7 @@ namespace MiriTia.Foundation.Common.Infrastructure
 
                         //Map title to code and type; an item with no title is skipped, and the
                         //first of several items with one title is taken
-                        var scustomsource = fullList
+                        var userDefinedByTitle = fullList
                             .Items
                             .Cast<SPListItem>()
                             .Where(c => c[SPBuiltInFieldId.Title] is string)
@@ -384,13 +384,13 @@ namespace MiriTia.Foundation.Common.Infrastructure
 
                             // Only entries that have a matching user-defined item are included;
                             // orphan metadata rows are skipped.
-                            if (scustomsource.ContainsKey(title))
+                            if (userDefinedByTitle.ContainsKey(title))
                             {
                                 var metadata = new MiriTiaMetadata();
                                 metadata.Id = i.ID.ToString();
                                 metadata.Title = title;
-                                metadata.MiriTiaCode = scustomsource[title].code;
-                                metadata.MiriTiaType = scustomsource[title].type;
+                                metadata.MiriTiaCode = userDefinedByTitle[title].code;
+                                metadata.MiriTiaType = userDefinedByTitle[title].type;
 
                                 allMiriTiaMetaData.EngineMetadata.Add(metadata);
 
@@ -437,18 +437,18 @@ namespace MiriTia.Foundation.Common.Infrastructure
             {
                 // Each column is added only when missing, so existing lists are upgraded in place
                 // and repeated runs do nothing.
-                var id = list.Fields.Add(Constants.Fields.MetaDataName, SPFieldType.Text, true);
+                list.Fields.Add(Constants.Fields.MetaDataName, SPFieldType.Text, true);
                 list.Update();
             }
             if (!list.Fields.ContainsField(Constants.Fields.MetaDataCategory))
             {
-                var id = list.Fields.Add(Constants.Fields.MetaDataCategory, SPFieldType.Text, true);
+                list.Fields.Add(Constants.Fields.MetaDataCategory, SPFieldType.Text, true);
                 list.Update();
 
             }
             if (!list.Fields.ContainsField(Constants.Fields.MetaDataFields))
             {
-                var id = list.Fields.Add(Constants.Fields.MetaDataFields, SPFieldType.Note, true);
+                list.Fields.Add(Constants.Fields.MetaDataFields, SPFieldType.Note, true);
                 list.Update();
                 var field = list.Fields[Constants.Fields.MetaDataFields] as SPFieldMultiLineText;
                 // Plain text keeps the serialized field data from being altered by rich-text
@@ -458,17 +458,17 @@ namespace MiriTia.Foundation.Common.Infrastructure
             }
             if (!list.Fields.ContainsField(Constants.Fields.MetaDataLink))
             {
-                var id = list.Fields.Add(Constants.Fields.MetaDataLink, SPFieldType.Text, true);
+                list.Fields.Add(Constants.Fields.MetaDataLink, SPFieldType.Text, true);
                 list.Update();
             }
             if (!list.Fields.ContainsField(Constants.Fields.MetaDataNotes))
             {
-                var id = list.Fields.Add(Constants.Fields.MetaDataNotes, SPFieldType.Note, true);
+                list.Fields.Add(Constants.Fields.MetaDataNotes, SPFieldType.Note, true);
                 list.Update();
             }
             if (!list.Fields.ContainsField(Constants.Fields.MetaDataMiritia))
             {
-                var id = list.Fields.Add(Constants.Fields.MetaDataMiritia, SPFieldType.Text, true);
+                list.Fields.Add(Constants.Fields.MetaDataMiritia, SPFieldType.Text, true);
                 list.Update();
             }
 
