@@ -125,7 +125,7 @@ namespace MiriTia.Foundation.Common.Controls
             // the action that set it during this postback.
             SetGeneratorMsg();
 
-            //Prepare to show the Short Points Definitions list and Add/Edit MiriTia page, if exist
+            //Prepare to show the MiriTia definitions list and Add/Edit MiriTia page, if exist
             if (!IsPostBack)
             {
                 LoadMiriTiaList();
@@ -201,15 +201,13 @@ namespace MiriTia.Foundation.Common.Controls
             //Clean HTML from Microsoft Word's left over HTML tags.
             var fixedMiriTiaDef = new StringBuilder(txtBoxMiriTiaCode.Text.FixHtml());
 
-            #region temp code
             //remove old data
-            var tempRemove = fixedMiriTiaDef.Replace("spdef name=\"" + miriTiaName + "\"", "");
+            fixedMiriTiaDef.Replace("spdef name=\"" + miriTiaName + "\"", "");
             // StringBuilder.Replace changes the builder in place, so all three calls edit the same
-            // text, and tempRemove is that same builder. For the name "x", a fragment like spdef
-            // name="x" is reduced to an empty string before the code is stored.
+            // text. For the name "x", a fragment like spdef name="x" is reduced to an empty string
+            // before the code is stored.
             fixedMiriTiaDef.Replace("spdef name=\"" + miriTiaName, "");
-            tempRemove = fixedMiriTiaDef.Replace("spdef " + miriTiaName + "\"", "");
-            #endregion
+            fixedMiriTiaDef.Replace("spdef " + miriTiaName + "\"", "");
             target[Constants.Fields.MiriTiaCode] = fixedMiriTiaDef.ToString();
 
             target[Constants.Fields.MiriTiaType] = ddlMiriTiaType.SelectedValue;
@@ -387,7 +385,7 @@ namespace MiriTia.Foundation.Common.Controls
         /// <returns>Imported SPList</returns>
         private SPList CreateList(string name)
         {
-            Guid newListGuid = SPContext.Current.Site.RootWeb.Lists.Add(name, string.Empty, SPListTemplateType.GenericList);
+            SPContext.Current.Site.RootWeb.Lists.Add(name, string.Empty, SPListTemplateType.GenericList);
 
             // The new list is fetched by name, since the returned GUID is not used.
             var list = SPContext.Current.Site.RootWeb.Lists[name];
@@ -437,15 +435,15 @@ namespace MiriTia.Foundation.Common.Controls
             else
             {
                 //B/Add new MiriTia Mode. Page = New MiriTia, Form Text = submit
-                lblAddMiriTiaHeader.Text = "Add MiriTia";
+                lblAddMiriTiaHeader.Text = AddMiriTiaTextHeader;
             }
         }
 
         private void LoadMiriTiaList()
         {
-            var shorPointItems = spListDefinition.Items.Cast<SPListItem>().OrderBy(p => p.Title);
+            var miriTiaItems = spListDefinition.Items.Cast<SPListItem>().OrderBy(p => p.Title);
 
-            rptMiriTias.DataSource = shorPointItems;
+            rptMiriTias.DataSource = miriTiaItems;
             rptMiriTias.DataBind();
         }
 
@@ -473,19 +471,19 @@ namespace MiriTia.Foundation.Common.Controls
         }
 
         /// <summary>
-        /// Prepare the list with new fields as ShortPoitninfo to enable standard behavior with the MiriTias
+        /// Prepare the list with new fields as MiriTia info to enable standard behavior with the MiriTias
         /// </summary>
         /// <param name="spListDefinition">SPList</param>
         private void CreateItemTypeFields(SPList spListDefinition)
         {
             if (!spListDefinition.Fields.ContainsField(Constants.Fields.MiriTiaCode))
             {
-                var fieldName = spListDefinition.Fields.Add(Constants.Fields.MiriTiaCode, SPFieldType.Note, true);
+                spListDefinition.Fields.Add(Constants.Fields.MiriTiaCode, SPFieldType.Note, true);
                 spListDefinition.Update();
             }
             if (!spListDefinition.Fields.ContainsField(Constants.Fields.MiriTiaType))
             {
-                var fieldName = spListDefinition.Fields.Add(Constants.Fields.MiriTiaType, SPFieldType.Text, true);
+                spListDefinition.Fields.Add(Constants.Fields.MiriTiaType, SPFieldType.Text, true);
                 spListDefinition.Update();
             }
             // Removing this field on every access keeps lists created with it in line with the
@@ -523,7 +521,7 @@ namespace MiriTia.Foundation.Common.Controls
             bool isSomeStudioMiriTiasNotImported = false;
             bool isSomeStudioMiriTiasImported = false;
 
-            var currTitles = spListDefinition.Items.Cast<SPListItem>().ToList();
+            var currentItems = spListDefinition.Items.Cast<SPListItem>().ToList();
 
             foreach (var miritia in miriTiasList)
             {
@@ -539,15 +537,15 @@ namespace MiriTia.Foundation.Common.Controls
                     continue;
                 }
                 // Import matches existing items, and titles new ones, by the normalised name checked
-                // above, as a save does; a new item joins the titles matched by the later entries.
-                var item = currTitles.FirstOrDefault(p => p.Title?.ToLower() == miriTiaName);
+                // above, as a save does; a new item joins the items matched by the later entries.
+                var item = currentItems.FirstOrDefault(p => p.Title?.ToLower() == miriTiaName);
 
                 //No title in spItems, so we add a new MiriTia        
                 if (item == null)
                 {
                     item = spListDefinition.AddItem();
                     item[SPBuiltInFieldId.Title] = miriTiaName;
-                    currTitles.Add(item);
+                    currentItems.Add(item);
                 }
 
                 // Only the code field is written on import; the type and ribbon action are left as
