@@ -245,7 +245,7 @@ namespace MiriTia.Foundation.Common.Controls
                 // and the name are stored values, so they go into the script only as escaped string
                 // literals; the <name>Service global is set through window for the same reason.
                 var jsName = HttpUtility.JavaScriptStringEncode(name);
-                registerScript("RibbonService" + name, @"window['" + jsName + @"Service'] = '" + jsName + @"_OdataService';hasServices = true; var requestFunction = function (data, options) {var daatObject = options || {}; data = $.extend(daatObject, data); return RestUtil.GetListItems('" + HttpUtility.JavaScriptStringEncode(serviceUrl) + @"' + options.request.Url, data); }; ODataRestAdapter.RequestFunctions[window['" + jsName + @"Service']] = requestFunction;");
+                registerScript("RibbonService" + name, @"window['" + jsName + @"Service'] = '" + jsName + @"_OdataService';hasServices = true; var requestFunction = function (data, options) {var dataObject = options || {}; data = $.extend(dataObject, data); return RestUtil.GetListItems('" + HttpUtility.JavaScriptStringEncode(serviceUrl) + @"' + options.request.Url, data); }; ODataRestAdapter.RequestFunctions[window['" + jsName + @"Service']] = requestFunction;");
             }
         }
 
@@ -318,11 +318,10 @@ namespace MiriTia.Foundation.Common.Controls
 
         private string GetCdnReferences()
         {
-            var map = JsonUtil.ToJsStr(new List<object>(){
+            return JsonUtil.ToJsStr(new List<object>(){
                 new {href = "https://static.example/references.css"},
                 new {href = "https://static.example/references.js"}
             }, true);
-            return map;
         }
 
         private string getCDNDefinitions()
@@ -401,10 +400,10 @@ namespace MiriTia.Foundation.Common.Controls
         }
         private JsonObject HandleSavingBranding(ReadOnlyBrandingSettings readOnlyBrandingSettings,
             bool customizationEnabled,
-             out bool currentUserIsUser,
+             out bool currentUserIsAuthor,
               out bool inheritAndImSubsite)
         {
-            currentUserIsUser = false;
+            currentUserIsAuthor = false;
             var brandingSettings = new BrandingSettings();
             // This is true when branding is inherited and the current web is not the site's root
             // web. In that case no per-user theme is written.
@@ -421,20 +420,20 @@ namespace MiriTia.Foundation.Common.Controls
                     var currentUser = SPContext.Current.CurrentUserInfo();
 
 
-                    JsonObject s = readOnlyBrandingSettings.CurrentCustomizationInfo.Object("Customizator");
-                    if (s != null && currentUser != null)
+                    JsonObject customizator = readOnlyBrandingSettings.CurrentCustomizationInfo.Object("Customizator");
+                    if (customizator != null && currentUser != null)
                     {
                         // The current user counts as the author only if the Customizator Id
                         // matches their SystemKey. A missing Customizator or a missing user leaves
                         // this false.
-                        currentUserIsUser = s["Id"] == currentUser.SystemKey;
+                        currentUserIsAuthor = customizator["Id"] == currentUser.SystemKey;
                     }
 
                     brandingConfig[theme] = JsonUtil.ToJsStr(new
                     {
                         enabled = true,
-                        info = s,
-                        isCurrentUserTheAuthor = currentUserIsUser,
+                        info = customizator,
+                        isCurrentUserTheAuthor = currentUserIsAuthor,
                         values = readOnlyBrandingSettings.CurrentCustomizationInfo["values"],
                     }, true);
                 }
@@ -442,7 +441,7 @@ namespace MiriTia.Foundation.Common.Controls
 
             // The $type marker is added only when the current user is not the customization's
             // author.
-            if (!currentUserIsUser && brandingConfig != null)
+            if (!currentUserIsAuthor && brandingConfig != null)
             {
                 brandingConfig["$type"] = "MiriTia.Foundation.Resources.Branding.Json.ConfigMetaData";
             }
