@@ -109,7 +109,7 @@ namespace MiriTia.Common.Helpers
                     // failures raise no error here. Only exceptions thrown while building the
                     // request reach the catch.
                     var httpContent = new StringContent(StringTable.ReadString(3203) + HttpUtility.UrlEncode(JsonUtil.ToStr(kpiInfo, true)), Encoding.UTF8, StringTable.ReadString(3214));
-                    var result = httpClient.PostAsync(consumerUrl, httpContent);
+                    httpClient.PostAsync(consumerUrl, httpContent);
                 }
             }
             catch (Exception ex)
@@ -125,11 +125,11 @@ namespace MiriTia.Common.Helpers
                 var currentUser = context.Web?.CurrentUser;
                 if (currentUser != null)
                 {
-                    var desarrollo = currentUser.SystemUserKey;
+                    var systemUserKey = currentUser.SystemUserKey;
                     // Each name keeps only the text after a separator. A blank source gives an
                     // empty string.
                     var userName = !string.IsNullOrWhiteSpace(currentUser.SystemUserKey)
-	                    ? desarrollo.StrAfter(StringTable.ReadString(2643))
+	                    ? systemUserKey.StrAfter(StringTable.ReadString(2643))
 	                    : "";
                     var email = currentUser.Email;
                     var domainName = !string.IsNullOrWhiteSpace(currentUser.LoginName)

@@ -34,14 +34,14 @@ namespace MiriTia.Foundation.Common.Controls
 
         protected void btnClearCache_Click(object sender, EventArgs e)
         {
-            ulong multiplier;
-            if (UInt64.TryParse(txtBoxClearCacheDateStamp.Text, out multiplier))
+            ulong nonce;
+            if (UInt64.TryParse(txtBoxClearCacheDateStamp.Text, out nonce))
             {
                 var settings = new BrandingSettings(SPContext.Current.Web);
                 var cacheSettings = settings.CachingSettings;
                 if (cacheSettings == null)
                     cacheSettings = new JsonObject();
-                cacheSettings[Constants.ForceRefreshNonce] = JsonUtil.ToStr(multiplier, camelCaseNames: false);
+                cacheSettings[Constants.ForceRefreshNonce] = JsonUtil.ToStr(nonce, camelCaseNames: false);
                 settings.CachingSettings = cacheSettings;
                 lblResult.Text = "Your cache has been cleared";
             }

@@ -36,7 +36,7 @@ namespace MiriTia.Foundation.Common.Helpers
             {
                 if (!list.Fields.ContainsField(listField.fieldName))
                 {
-                    var fieldId = list.Fields.Add(listField.fieldName, listField.fieldType, listField.required);
+                    list.Fields.Add(listField.fieldName, listField.fieldType, listField.required);
                     list.Update();
                 }
             }
